@@ -10,6 +10,16 @@ using Microsoft.Xna.Framework.GamerServices;
 using EasyStorage;
 namespace Picbox
 {
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            using (Picbox game = new Picbox())
+            {
+                game.Run();
+            }
+        }
+    }
     public class Picbox : Microsoft.Xna.Framework.Game
     {
         GraphicsDeviceManager graphics;

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using System.IO;
 
 namespace Picbox
@@ -43,7 +42,7 @@ namespace Picbox
         {
             Global.loadSong("city-of-sun");
 
-            using (StreamReader reader = new StreamReader(dataLoc))
+            using (StreamReader reader = new StreamReader(TitleContainer.OpenStream(dataLoc)))
             {
                 title = reader.ReadLine();
                 noOfPuzzles = int.Parse(reader.ReadLine());

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Xna.Framework;
 
 namespace Picbox
 {
@@ -23,7 +24,7 @@ namespace Picbox
             puzzleType = puzzleTypeIn;
             puzzleNumber = puzzleNumberIn;
 
-            using (StreamReader sReader = new StreamReader(gridToLoad))
+            using (StreamReader sReader = new StreamReader(TitleContainer.OpenStream(gridToLoad)))
             {
                 //Title
                 gridName = sReader.ReadLine();
