@@ -106,7 +106,7 @@ namespace Picbox.Tests
             WaitFor(() => Interlocked.Read(ref frames) >= end);
         }
 
-        public static void Hold(Pad button) { OnGame(() => SDL_JoystickSetVirtualButton(pad, (int)button, 1)); Frames(3); }
+        public static void Hold(Pad button, int frames = 3) { OnGame(() => SDL_JoystickSetVirtualButton(pad, (int)button, 1)); Frames(frames); }
         public static void Release(Pad button) { OnGame(() => SDL_JoystickSetVirtualButton(pad, (int)button, 0)); Frames(3); }
         public static void Stick(short x, short y) { OnGame(() => SDL_JoystickSetVirtualAxis(pad, 0, x) + SDL_JoystickSetVirtualAxis(pad, 1, y)); Frames(3); }
 
@@ -139,19 +139,44 @@ namespace Picbox.Tests
             return (T)Current;
         }
 
-        // From wherever the game is, back to the title screen's main menu with the local profile signed in.
+        // A new title screen, then its main menu with the local profile signed in.
         public static TitleScreen MainMenu()
         {
             Start();
-            if (!(Current is TitleScreen))
+            if (OnGame(() => Global.controller.gamer != null))
                 OnGame(() => Global.fade.startFade(new TitleScreen(Global.Content, Global.GraphicsDevice, "0", false), false));
             TitleScreen title = WaitForScreen<TitleScreen>(60);
             WaitFor(() => Field<Vector2>(title, "logoPos").X == Field<Vector2>(title, "logoPosTarget").X);
-            if (Field<TitleScreen.CurrentMenu>(title, "currentMenu") == TitleScreen.CurrentMenu.PressStart)
-                Press(Pad.Start);
+            Press(Pad.Start);
             WaitFor(() => Field<TitleScreen.CurrentMenu>(title, "currentMenu") == TitleScreen.CurrentMenu.MainMenu);
-            OnGame(() => title.GetType().GetField("menu", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(title, Field<string[]>(title, "mainMenu")));
             return title;
+        }
+
+        // Opens a puzzle of a set the way the puzzle select screen does, and waits until it can be played.
+        public static GameScreen OpenPuzzle(string set, int number)
+        {
+            MainMenu();
+            OnGame(() => Global.fade.startFade(new GameScreen(Global.Content, Global.GraphicsDevice, "",
+                new PuzzleTemp("Content\\Data\\" + set + "\\" + number, number, set, "Content\\Data\\" + set + "\\", null)), true));
+            GameScreen game = WaitForScreen<GameScreen>(60);
+            WaitFor(() => GridState(game) == "Running");
+            return game;
+        }
+
+        public static string GridState(GameScreen game)
+        {
+            return Field<object>(Field<object>(game, "grid"), "currentGridState").ToString();
+        }
+
+        // Runs the action with the console's output captured, and returns what was printed.
+        public static string Printed(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter printed = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(printed));
+            try { action(); }
+            finally { Console.SetOut(console); }
+            return printed.ToString();
         }
 
         // Moves the title screen's selection to the entry and presses A.
@@ -169,13 +194,19 @@ namespace Picbox.Tests
         {
             return Path.Combine(SaveFolder, container, file);
         }
+
+        public static void DeleteSaved(string container, string file)
+        {
+            if (File.Exists(SavedFile(container, file)))
+                File.Delete(SavedFile(container, file));
+        }
     }
 
     public class ExitLast : ITestCollectionOrderer
     {
         public System.Collections.Generic.IEnumerable<ITestCollection> OrderTestCollections(System.Collections.Generic.IEnumerable<ITestCollection> collections)
         {
-            return collections.OrderBy(c => c.DisplayName.Contains("Exit")).ThenBy(c => c.DisplayName);
+            return collections.OrderBy(c => c.DisplayName.Contains("Exit") ? 2 : c.DisplayName.Contains("Start") ? 0 : 1);
         }
     }
 }

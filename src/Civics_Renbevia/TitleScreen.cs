@@ -47,6 +47,7 @@ namespace Picbox
             "Easy Puzzles",
             "Medium Puzzles",
             "Hard Puzzles",
+            "Custom Puzzles",
             "Back"
         };
         string[] menu;
