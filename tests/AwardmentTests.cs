@@ -18,10 +18,10 @@ namespace Picbox.Tests
         {
             Start();
             OnGame(() => Global.awardments = new Awardments(""));
-            DeleteSaved(PlayTests.Container, "Trial");
-            DeleteSaved(PlayTests.Container, "Awards");
-            GameScreen game = PlayTests.OpenHeart();
-            PlayTests.SolveHeart(game, false);
+            DeleteSaved(Container, "Trial");
+            DeleteSaved(Container, "Awards");
+            GameScreen game = OpenHeart();
+            SolveHeart(game, false);
             Assert.True(OnGame(() => Global.awardments.firstThreeStars.unlocked && Seasonal(Global.awardments, DateTime.Now.Month).unlocked));
             Assert.True(OnGame(() => Global.awardments.isDisplaying()));
             Press(Pad.B);
@@ -78,10 +78,10 @@ namespace Picbox.Tests
             string older = "Picbox_Trial_" + Environment.UserName;
             Awardments oldAwards = new Awardments(Environment.UserName);
             oldAwards.tenSeconds.unlocked = true;
-            PlayTests.Write(older, "Awards", oldAwards);
-            PlayTests.Write(older, Global.createResultsString("Trial", "1"), new ResultsData(TimeSpan.FromSeconds(42), 2, 1));
-            DeleteSaved(PlayTests.Container, "Trial");
-            DeleteSaved(PlayTests.Container, "Awards");
+            Write(older, "Awards", oldAwards);
+            Write(older, Global.createResultsString("Trial", "1"), new ResultsData(TimeSpan.FromSeconds(42), 2, 1));
+            DeleteSaved(Container, "Trial");
+            DeleteSaved(Container, "Awards");
             OnGame(() => Global.awardments = new Awardments(""));
             try
             {
@@ -93,7 +93,7 @@ namespace Picbox.Tests
                 Assert.Null(Field<PuzzleTemp[]>(select, "puzzles")[0].best);
                 Assert.Equal(TimeSpan.FromSeconds(42), Field<PuzzleTemp[]>(select, "puzzles")[1].best.getTime());
                 WaitFor(() => !Global.SaveDevice.IsBusy);
-                ResultsData converted = PlayTests.Read<ResultsDataCollection>(PlayTests.Container, "Trial").results[1];
+                ResultsData converted = Read<ResultsDataCollection>(Container, "Trial").results[1];
                 Assert.Equal(2, converted.mistakes);
                 Assert.Equal(1, converted.stars);
             }

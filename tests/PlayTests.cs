@@ -11,48 +11,6 @@ namespace Picbox.Tests
 {
     public class PlayTests
     {
-        public static string Container { get { return "Picbox_Trial_" + Environment.UserName + "2"; } }
-
-        public static T Read<T>(string container, string file)
-        {
-            using (FileStream stream = File.OpenRead(SavedFile(container, file)))
-                return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
-        }
-
-        public static void Write<T>(string container, string file, T data)
-        {
-            Directory.CreateDirectory(Path.Combine(SaveFolder, container));
-            using (FileStream stream = File.Create(SavedFile(container, file)))
-                new XmlSerializer(typeof(T)).Serialize(stream, data);
-        }
-
-        // Opens the trial's first puzzle, the heart, from the main menu as a player does.
-        public static GameScreen OpenHeart()
-        {
-            Choose(MainMenu(), "Play PicBox");
-            WaitForScreen<TrialSplash>();
-            Press(Pad.A);
-            WaitForScreen<PuzzleSelectScreen>();
-            Press(Pad.A);
-            GameScreen game = WaitForScreen<GameScreen>(60);
-            WaitFor(() => GridState(game) == "Running");
-            return game;
-        }
-
-        // Removes the heart's nine blocks, and on the way hits one of its picture blocks if asked.
-        public static void SolveHeart(GameScreen game, bool mistake)
-        {
-            Press(Pad.A);
-            Press(Pad.Right);
-            if (mistake)
-                Press(Pad.A);
-            foreach (Pad p in new[] { Pad.Right, Pad.A, Pad.Right, Pad.Right, Pad.A, Pad.Down, Pad.Down, Pad.Down, Pad.A,
-                Pad.Down, Pad.A, Pad.Left, Pad.A, Pad.Left, Pad.Left, Pad.A, Pad.Left, Pad.A, Pad.Up, Pad.A })
-                Press(p);
-            WaitFor(() => GridState(game) == "ShowResults");
-            WaitFor(() => Field<bool>(Field<object>(game, "grid"), "saved") && !Global.SaveDevice.IsBusy);
-        }
-
         [Fact]
         public void PlayATrialPuzzleToItsResultsWithOneMistake()
         {
