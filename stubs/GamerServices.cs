@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Microsoft.Xna.Framework;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {

@@ -20,13 +20,12 @@ namespace Picbox.Tests
     // PlayerIndex.One, and lets the tests press buttons and look at the game between frames.
     static class GameDriver
     {
-        public enum Pad { A = 0, B = 1, X = 2, Y = 3, Back = 4, Start = 6, LeftStick = 7, LB = 9, RB = 10, Up = 11, Down = 12, Left = 13, Right = 14 }
+        public enum Pad { A = 0, B = 1, X = 2, Back = 4, Start = 6, Up = 11, Down = 12, Left = 13, Right = 14 }
 
         const string SDL = "libSDL2-2.0.so.0";
         [DllImport(SDL)] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
         [DllImport(SDL)] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
         [DllImport(SDL)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte down);
-        [DllImport(SDL)] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
 
         static readonly ConcurrentQueue<Action> actions = new ConcurrentQueue<Action>();
         static long frames;
@@ -109,7 +108,6 @@ namespace Picbox.Tests
 
         public static void Hold(Pad button, int frames = 3) { OnGame(() => SDL_JoystickSetVirtualButton(pad, (int)button, 1)); Frames(frames); }
         public static void Release(Pad button) { OnGame(() => SDL_JoystickSetVirtualButton(pad, (int)button, 0)); Frames(3); }
-        public static void Stick(short x, short y) { OnGame(() => SDL_JoystickSetVirtualAxis(pad, 0, x) + SDL_JoystickSetVirtualAxis(pad, 1, y)); Frames(3); }
 
         public static void Press(Pad button, int times = 1)
         {
