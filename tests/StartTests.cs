@@ -20,6 +20,14 @@ namespace Picbox.Tests
             Assert.Equal(2, Field<int>(title, "currentSelection"));
             Press(Pad.Up, 3);
             Assert.Equal(5, Field<int>(title, "currentSelection"));
+
+            Press(Pad.B);
+            Assert.Equal(TitleScreen.CurrentMenu.PressStart, Field<TitleScreen.CurrentMenu>(title, "currentMenu"));
+            Press(Pad.A);
+            Frames(5);
+            Assert.Equal(TitleScreen.CurrentMenu.MainMenu, Field<TitleScreen.CurrentMenu>(title, "currentMenu"));
+            Assert.Equal(0, Field<int>(title, "currentSelection"));
+            Assert.False(OnGame(() => Global.fade.isWorking()));
         }
     }
 }

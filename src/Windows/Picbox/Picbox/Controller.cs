@@ -23,6 +23,7 @@ namespace Picbox
         {
             index = indexIn;
             gamer = Gamer.SignedInGamers[indexIn];
+            current = GamePad.GetState(indexIn);
         }
 
         public PlayerIndex getIndex()
