@@ -29,14 +29,24 @@ namespace Picbox.Tests
         [Fact]
         public void TheBestResultIsKeptOverAWorseOne()
         {
-            ResultsDataCollection seeded = new ResultsDataCollection("Trial", 6);
-            seeded.results[0] = new ResultsData(TimeSpan.FromSeconds(5), 0, 3);
-            Write(Container, "Trial", seeded);
-            SolveHeart(OpenHeart(), true);
+            DeleteSaved(Container, "Trial");
+            GameScreen game = OpenHeart();
+            SolveHeart(game, true);
+            foreach (bool mistake in new[] { false, true })
+            {
+                Press(Pad.X);
+                GameScreen previous = game;
+                WaitFor(() => Global.root.currentScreen != previous && !Global.fade.isWorking(), 60);
+                game = (GameScreen)Current;
+                WaitFor(() => GridState(game) == "Running");
+                SolveHeart(game, mistake);
+            }
             ResultsData best = Read<ResultsDataCollection>(Container, "Trial").results[0];
             Assert.Equal(0, best.mistakes);
             Assert.Equal(3, best.stars);
-            Assert.Equal(TimeSpan.FromSeconds(5), best.getTime());
+            Assert.True(best.getTime() < TimeSpan.FromSeconds(30));
+            Press(Pad.B);
+            Assert.Equal(3, Field<PuzzleTemp[]>(WaitForScreen<PuzzleSelectScreen>(60), "puzzles")[0].best.stars);
         }
 
         [Fact]

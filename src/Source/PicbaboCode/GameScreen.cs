@@ -913,6 +913,7 @@ namespace Picbox
                         }
                         Global.resultsDataCollection.results[puzzleTemp.puzzleNumber] = currentResults;
                         Global.Save(puzzleTemp.puzzleType, Global.resultsDataCollection, typeof(ResultsDataCollection));
+                        if (puzzleTemp.best != null) puzzleTemp.best = currentResults;
                         
 
                         saved = true;
