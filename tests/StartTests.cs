@@ -24,7 +24,6 @@ namespace Picbox.Tests
             Press(Pad.B);
             Assert.Equal(TitleScreen.CurrentMenu.PressStart, Field<TitleScreen.CurrentMenu>(title, "currentMenu"));
             Press(Pad.A);
-            Frames(5);
             Assert.Equal(TitleScreen.CurrentMenu.MainMenu, Field<TitleScreen.CurrentMenu>(title, "currentMenu"));
             Assert.Equal(0, Field<int>(title, "currentSelection"));
             Assert.False(OnGame(() => Global.fade.isWorking()));
