@@ -118,7 +118,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public enum AvatarAnimationPreset
     {
-        Celebrate, Clap, FemaleAngry, FemaleConfused, FemaleCry, FemaleShocked, MaleAngry, MaleConfused, MaleCry,
+        Celebrate, Clap, FemaleAngry, FemaleConfused, FemaleCry, FemaleShocked, MaleAngry, MaleConfused, MaleCry, MaleShocked,
         Stand0, Stand1, Stand2, Stand3, Stand4, Stand5, Stand6, Stand7, Wave
     }
 

@@ -50,6 +50,70 @@ namespace Picbox.Tests
         }
 
         [Fact]
+        public void APuzzleWithOnePictureBlockPulsesToItsResults()
+        {
+            DeleteSaved(Container, "Trial");
+            Choose(MainMenu(), "Play PicBox");
+            WaitForScreen<TrialSplash>();
+            Press(Pad.A);
+            PuzzleTemp puzzle = Field<PuzzleTemp[]>(WaitForScreen<PuzzleSelectScreen>(), "puzzles")[0];
+            puzzle.grid = new bool[5, 5];
+            puzzle.grid[4, 4] = true;
+            Press(Pad.A);
+            GameScreen game = WaitForScreen<GameScreen>(60);
+            WaitFor(() => GridState(game) == "Running");
+            for (int i = 0; i < 24; i++)
+            {
+                Press(Pad.A);
+                Press(i % 5 == 4 ? Pad.Down : i / 5 % 2 == 0 ? Pad.Right : Pad.Left);
+            }
+            WaitFor(() => GridState(game) == "ShowResults");
+            WaitFor(() => Field<bool>(Field<object>(game, "grid"), "saved") && !Global.SaveDevice.IsBusy);
+            Assert.Equal(3, Read<ResultsDataCollection>(Container, "Trial").results[0].stars);
+        }
+
+        class TrialFailsToLoad : EasyStorage.IAsyncSaveDevice
+        {
+            readonly EasyStorage.IAsyncSaveDevice device;
+            public TrialFailsToLoad(EasyStorage.IAsyncSaveDevice deviceIn) { device = deviceIn; }
+            public bool IsReady { get { return device.IsReady; } }
+            public bool IsBusy { get { return device.IsBusy; } }
+            public event EasyStorage.SaveCompletedEventHandler SaveCompleted { add { device.SaveCompleted += value; } remove { device.SaveCompleted -= value; } }
+            public bool FileExists(string container, string file) { return device.FileExists(container, file); }
+            public void SaveAsync(string container, string file, Action<Stream> save) { device.SaveAsync(container, file, save); }
+            public void Load(string container, string file, Action<Stream> load)
+            {
+                if (file == "Trial")
+                    throw new IOException("the storage device is not ready");
+                device.Load(container, file, load);
+            }
+        }
+
+        [Fact]
+        public void ResultsThatFailToLoadAreNotSavedOver()
+        {
+            ResultsDataCollection saved = new ResultsDataCollection("Trial", 6);
+            saved.results[0] = new ResultsData(TimeSpan.FromSeconds(40), 1, 2);
+            Write(Container, "Trial", saved);
+            TitleScreen title = MainMenu();
+            EasyStorage.IAsyncSaveDevice device = Global.SaveDevice;
+            OnGame(() => Global.SaveDevice = new TrialFailsToLoad(device));
+            try
+            {
+                Choose(title, "Play PicBox");
+                WaitForScreen<TrialSplash>();
+                Press(Pad.A);
+                WaitForScreen<PuzzleSelectScreen>();
+                WaitFor(() => !Global.SaveDevice.IsBusy);
+            }
+            finally
+            {
+                OnGame(() => Global.SaveDevice = device);
+            }
+            Assert.Equal(2, Read<ResultsDataCollection>(Container, "Trial").results[0].stars);
+        }
+
+        [Fact]
         public void RowAndColumnNumbersCountTheRunsOfPictureBlocks()
         {
             // The smile: .o.o. / .o.o. / ..... / o...o / .ooo.

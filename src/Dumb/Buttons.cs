@@ -25,9 +25,11 @@ namespace Picbox
         }
         public void updateButtons(string XLabel, string ALabel, string BLabel)
         {
-            X.updateButton(XLabel);
-            A.updateButton(ALabel);
             B.updateButton(BLabel);
+            A.rightLoc = B.rightLoc - B.size;
+            A.updateButton(ALabel);
+            X.rightLoc = A.rightLoc - A.size;
+            X.updateButton(XLabel);
         }
         public void Update()
         {
@@ -58,7 +60,7 @@ namespace Picbox
             public Vector2 size;
             Vector2 drawImageLoc;
             Vector2 drawStringLoc;
-            Vector2 rightLoc;
+            public Vector2 rightLoc;
             Vector2 origin;
 
             bool show = true;

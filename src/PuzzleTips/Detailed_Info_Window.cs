@@ -112,6 +112,7 @@ namespace Picbox
 
         public void RenderMap()
         {
+            renderedMap.Dispose();
             renderedMap = new RenderTarget2D(Global.GraphicsDevice, squareSize * temp.gridSize, squareSize * temp.gridSize);
 
             Global.GraphicsDevice.SetRenderTarget(renderedMap);

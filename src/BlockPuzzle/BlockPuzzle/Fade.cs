@@ -146,6 +146,7 @@ namespace Picbox
                         }
                         catch (Exception)
                         {
+                            Global.awardments = null;
                             if (Global.OldSaveFileFound())
                                 Global.awardments = (Awardments)Global.LoadOLD("Awards", typeof(Awardments));
                         }

@@ -56,7 +56,7 @@ namespace Picbox
             }
             catch(Exception)
             {
-                Global.resultsDataCollection = null;
+                Global.resultsDataCollection = new ResultsDataCollection(title, noOfPuzzles);
             }
 
             if (Global.resultsDataCollection == null && Global.OldSaveFileFound())
@@ -132,7 +132,7 @@ namespace Picbox
             else
                 upArrow.ShowArrow(false);
 
-            if (currentTopPuzzle + numberToShow != puzzles.Length)
+            if (currentTopPuzzle + numberToShow < puzzles.Length)
                 downArrow.ShowArrow(true);
             else
                 downArrow.ShowArrow(false);

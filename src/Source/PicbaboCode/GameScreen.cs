@@ -994,6 +994,7 @@ namespace Picbox
 
             private void pulsateGrid()
             {
+                if (!grid.Cast<Square>().Any(s => s.isPartOfImage() && !s.isPulsating())) return;
                 int currentX = Global.rand.Next(gridSize);
                 int currentY = Global.rand.Next(gridSize);
                 while (!grid[currentX, currentY].isPartOfImage() || grid[currentX, currentY].isPulsating())
@@ -2325,6 +2326,12 @@ namespace Picbox
 
             public bool isComplete() { return this.complete; }
 
+            public void dispose()
+            {
+                this.toDraw.Dispose();
+                this.spriteBatch.Dispose();
+            }
+
             public void closeMessage()
             {
                 this.promptRecieved = true;
@@ -2482,7 +2489,10 @@ namespace Picbox
                 for (int i = 0; i < messagesToDisplay.Count; i++)
                 {
                     if (messagesToDisplay[i].isComplete())
+                    {
+                        messagesToDisplay[i].dispose();
                         messagesToDisplay.Remove(messagesToDisplay[i]);
+                    }
                 }
             }
         }

@@ -42,7 +42,7 @@ namespace Picbox
             new AvatarAnimation(AvatarAnimationPreset.MaleAngry),
             new AvatarAnimation(AvatarAnimationPreset.MaleConfused),
             new AvatarAnimation(AvatarAnimationPreset.MaleCry),
-            new AvatarAnimation(AvatarAnimationPreset.FemaleShocked),
+            new AvatarAnimation(AvatarAnimationPreset.MaleShocked),
         };
 
         AvatarAnimation[] idle = new AvatarAnimation[8]
@@ -72,8 +72,15 @@ namespace Picbox
 
         private void LoadGamerAvatar(IAsyncResult result)
         {
-            avatarDesc =
+            try
+            {
+                avatarDesc =
                     AvatarDescription.EndGetFromGamer(result);
+            }
+            catch (Exception)
+            {
+                avatarDesc = AvatarDescription.CreateRandom();
+            }
 
             if (avatarDesc.IsValid)
                 avatarRenderer =

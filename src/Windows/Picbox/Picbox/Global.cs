@@ -71,6 +71,7 @@ namespace Picbox
             if (name != songPlaying)
             {
                 music = Content.Load<SoundEffect>("Songs\\" + name);
+                if (musicInstance != null) musicInstance.Dispose();
                 musicInstance = music.CreateInstance();
                 musicInstance.IsLooped = true;
                 songPlaying = name;
@@ -234,7 +235,7 @@ namespace Picbox
                 font.MeasureString(text).Y / 2);
             int outline = 2;
             sb.DrawString(font, text, position + new Vector2(outline * scale, outline * scale), backColor,
-                rotation, center, scale, SpriteEffects.None, 0.8f);
+                rotation, center, scale, SpriteEffects.None, layer);
             sb.DrawString(font, text, position + new Vector2(-outline * scale, -outline * scale), backColor,
                 rotation, center, scale, SpriteEffects.None, layer);
             sb.DrawString(font, text, position + new Vector2(-outline * scale, outline * scale), backColor,
