@@ -209,13 +209,19 @@ namespace Picbox.Tests
                 new XmlSerializer(typeof(T)).Serialize(stream, data);
         }
 
-        // Opens the trial's first puzzle, the heart, from the main menu as a player does.
-        public static GameScreen OpenHeart()
+        // Opens the trial's puzzle select screen from the main menu as a player does.
+        public static PuzzleSelectScreen OpenTrialSelect()
         {
             Choose(MainMenu(), "Play PicBox");
             WaitForScreen<TrialSplash>();
             Press(Pad.A);
-            WaitForScreen<PuzzleSelectScreen>();
+            return WaitForScreen<PuzzleSelectScreen>();
+        }
+
+        // Opens the trial's first puzzle, the heart, from the main menu as a player does.
+        public static GameScreen OpenHeart()
+        {
+            OpenTrialSelect();
             Press(Pad.A);
             GameScreen game = WaitForScreen<GameScreen>(60);
             WaitFor(() => GridState(game) == "Running");
@@ -232,6 +238,11 @@ namespace Picbox.Tests
             foreach (Pad p in new[] { Pad.Right, Pad.A, Pad.Right, Pad.Right, Pad.A, Pad.Down, Pad.Down, Pad.Down, Pad.A,
                 Pad.Down, Pad.A, Pad.Left, Pad.A, Pad.Left, Pad.Left, Pad.A, Pad.Left, Pad.A, Pad.Up, Pad.A })
                 Press(p);
+            WaitForResults(game);
+        }
+
+        public static void WaitForResults(GameScreen game)
+        {
             WaitFor(() => GridState(game) == "ShowResults");
             WaitFor(() => Field<bool>(Field<object>(game, "grid"), "saved") && !Global.SaveDevice.IsBusy);
         }

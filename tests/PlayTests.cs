@@ -53,10 +53,7 @@ namespace Picbox.Tests
         public void APuzzleWithOnePictureBlockPulsesToItsResults()
         {
             DeleteSaved(Container, "Trial");
-            Choose(MainMenu(), "Play PicBox");
-            WaitForScreen<TrialSplash>();
-            Press(Pad.A);
-            PuzzleTemp puzzle = Field<PuzzleTemp[]>(WaitForScreen<PuzzleSelectScreen>(), "puzzles")[0];
+            PuzzleTemp puzzle = Field<PuzzleTemp[]>(OpenTrialSelect(), "puzzles")[0];
             puzzle.grid = new bool[5, 5];
             puzzle.grid[4, 4] = true;
             Press(Pad.A);
@@ -67,8 +64,7 @@ namespace Picbox.Tests
                 Press(Pad.A);
                 Press(i % 5 == 4 ? Pad.Down : i / 5 % 2 == 0 ? Pad.Right : Pad.Left);
             }
-            WaitFor(() => GridState(game) == "ShowResults");
-            WaitFor(() => Field<bool>(Field<object>(game, "grid"), "saved") && !Global.SaveDevice.IsBusy);
+            WaitForResults(game);
             Assert.Equal(3, Read<ResultsDataCollection>(Container, "Trial").results[0].stars);
         }
 
@@ -95,15 +91,12 @@ namespace Picbox.Tests
             ResultsDataCollection saved = new ResultsDataCollection("Trial", 6);
             saved.results[0] = new ResultsData(TimeSpan.FromSeconds(40), 1, 2);
             Write(Container, "Trial", saved);
-            TitleScreen title = MainMenu();
+            Start();
             EasyStorage.IAsyncSaveDevice device = Global.SaveDevice;
             OnGame(() => Global.SaveDevice = new TrialFailsToLoad(device));
             try
             {
-                Choose(title, "Play PicBox");
-                WaitForScreen<TrialSplash>();
-                Press(Pad.A);
-                WaitForScreen<PuzzleSelectScreen>();
+                OpenTrialSelect();
                 WaitFor(() => !Global.SaveDevice.IsBusy);
             }
             finally
