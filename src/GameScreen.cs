@@ -359,12 +359,12 @@ namespace Picbox
 
                     this.cursor = new Cursor(new Vector2(this.grid[0, 0].getLoc().X, this.grid[0, 0].getLoc().Y), this);
 
-                    while (((Texture2D)finalImage).Height * scale > Picbox.TileSafeZone.Height)
+                    while (finalImage.Height * scale > Picbox.TileSafeZone.Height)
                     {
                         scale -= 0.01f;
                     }
                     this.minScale = scale;
-                    this.displayedPlayArea = new Rectangle((int)this.finalImageLoc.X, (int)this.finalImageLoc.Y, (int)(((Texture2D)finalImage).Width * scale), (int)(((Texture2D)finalImage).Height * scale));
+                    this.displayedPlayArea = new Rectangle((int)this.finalImageLoc.X, (int)this.finalImageLoc.Y, (int)(finalImage.Width * scale), (int)(finalImage.Height * scale));
 
                     // Add extra bit onto image after having worked out cursor.
                     this.finalImage = new RenderTarget2D(this.GraphicsDevice, this.rowNumberWidth + this.squareImage.Width * (this.gridSize + 1), this.columnNumberHeight + this.squareImage.Height * (this.gridSize + 1));
@@ -375,7 +375,7 @@ namespace Picbox
 
                 int totalMilliseconds = (int)((totalLoadTime / size) * 1000);
 
-                this.timeBetweenStarts = new TimeSpan(0, 0, 0, 0, (int)totalMilliseconds);
+                this.timeBetweenStarts = new TimeSpan(0, 0, 0, 0, totalMilliseconds);
                 this.timeTillNextStart = this.timeBetweenStarts;
                 TimeSpan calculatedLoadTime = new TimeSpan();
                 for (int i = 0; i < size; i++) calculatedLoadTime += this.timeBetweenStarts;
@@ -596,8 +596,8 @@ namespace Picbox
             public void setPlayArea(int hudLoc)
             {
                 displayedPlayArea = new Rectangle(Picbox.TileSafeZone.X, Picbox.TileSafeZone.Y, Picbox.TileSafeZone.Width - hudLoc, Picbox.TileSafeZone.Height);
-                this.finalImageLoc = new Vector2((float)displayedPlayArea.Center.X, (float)displayedPlayArea.Center.Y);
-                discardedSquareManager.setBase(Picbox.BackBufferHeight, new Vector2(finalImageLoc.X - (((Texture2D)finalImage).Width * scale / 2), finalImageLoc.Y - (((Texture2D)finalImage).Height * scale / 2)), scale);
+                this.finalImageLoc = new Vector2(displayedPlayArea.Center.X, displayedPlayArea.Center.Y);
+                discardedSquareManager.setBase(Picbox.BackBufferHeight, new Vector2(finalImageLoc.X - (finalImage.Width * scale / 2), finalImageLoc.Y - (finalImage.Height * scale / 2)), scale);
             }
 
             public Square getSelection(Vector2 pos)
@@ -694,7 +694,7 @@ namespace Picbox
                         if (i%5==0)
                         spriteBatch.Draw(
                             Global.pixel,
-                            new Rectangle((int)chosenLoc.X - lineThickness/2, (int)0, lineThickness, (int)locToDraw.Y + squareImage.Height * gridSize),
+                            new Rectangle((int)chosenLoc.X - lineThickness/2, 0, lineThickness, (int)locToDraw.Y + squareImage.Height * gridSize),
                             null,
                             Color.Black,
                             0f,
@@ -702,7 +702,7 @@ namespace Picbox
                         else
                          spriteBatch.Draw(
                            Global.pixel,
-                            new Rectangle((int)chosenLoc.X - lineThickness/2,(int)0, lineThickness, (int)locToDraw.Y + squareImage.Height * gridSize),
+                            new Rectangle((int)chosenLoc.X - lineThickness/2,0, lineThickness, (int)locToDraw.Y + squareImage.Height * gridSize),
                            null,
                             Color.SlateGray,
                             0f,
@@ -710,7 +710,7 @@ namespace Picbox
                         if (i == columnNumbers.Length-1) //Last notation
                         spriteBatch.Draw(
                           Global.pixel,
-                           new Rectangle((int)(chosenLoc.X+ squareImage.Width) - lineThickness/2, (int)0, lineThickness, (int)locToDraw.Y + squareImage.Height * gridSize),
+                           new Rectangle((int)(chosenLoc.X+ squareImage.Width) - lineThickness/2, 0, lineThickness, (int)locToDraw.Y + squareImage.Height * gridSize),
                           null,
                            Color.Black,
                            0f,
@@ -736,7 +736,7 @@ namespace Picbox
                         if (cursor.getSelection().getGridPos().Y == i)
                         spriteBatch.Draw(
                            Global.pixel,
-                            new Rectangle((int)0, (int)chosenLoc.Y, rowNumberWidth, numbersRowBackground.Height),
+                            new Rectangle(0, (int)chosenLoc.Y, rowNumberWidth, numbersRowBackground.Height),
                            null,
                             guideColor,
                             0f,
@@ -881,7 +881,7 @@ namespace Picbox
                 else if (this.currentGridState == GridState.ShowResults)
                 {
             
-                    if (((ISaveDevice)Global.SaveDevice).IsReady && !saved && Global.messages.isIdle())
+                    if (Global.SaveDevice.IsReady && !saved && Global.messages.isIdle())
                     {
                         this.starsEarned = 1;
                         if (hud.getMistakes() == 0) starsEarned++;
@@ -1173,7 +1173,7 @@ namespace Picbox
                 this.image = imageIn;
                 this.loc = locIn;
                 this.partOfImage = partOfImageIn;
-                this.origin = new Vector2((float)(image.Width / 2), (float)(image.Height / 2));
+                this.origin = new Vector2(image.Width / 2, image.Height / 2);
                 this.area = new Rectangle((int)(loc.X - origin.X), (int)(loc.Y - origin.Y), image.Width, image.Height);
                 this.areaToDraw = new Rectangle((int)loc.X, (int)loc.Y, image.Width, image.Height);
             }
@@ -1192,7 +1192,7 @@ namespace Picbox
                 this.loc = locIn;
                 this.color = colorIn;
                 this.partOfImage = false;
-                this.origin = new Vector2((float)(image.Width / 2), (float)(image.Height / 2));
+                this.origin = new Vector2(image.Width / 2, image.Height / 2);
                 this.area = new Rectangle((int)(loc.X - origin.X), (int)(loc.Y - origin.Y), image.Width, image.Height);
                 this.areaToDraw = new Rectangle((int)loc.X, (int)loc.Y, image.Width, image.Height);
             }
@@ -1223,7 +1223,7 @@ namespace Picbox
                 this.ready = false;
             }
 
-            public Vector2 getImageSize() { return new Vector2((float)image.Width, (float)image.Height); }
+            public Vector2 getImageSize() { return new Vector2(image.Width, image.Height); }
 
             // Show a faded number in square.
             public void displayNumber(int numberIn)
@@ -1281,7 +1281,7 @@ namespace Picbox
                     this.flashing = false;
                     
                     this.color = Color.Yellow;
-                    this.rotation = MathHelper.ToRadians((float)(Global.rand.Next(4) * 90));
+                    this.rotation = MathHelper.ToRadians(Global.rand.Next(4) * 90);
                     this.error.Play(0.5f, -1, 0f);
                     this.highlighted = true;
                     Global.controller.vibrate(new TimeSpan(0, 0, 0, 0, 500));
@@ -2391,10 +2391,10 @@ namespace Picbox
                     else if (this.color.A > 0 && this.promptRecieved)
                     {
                         byte colorSpeed = 15;
-                        this.color.A = (byte)MathHelper.Clamp((float)(this.color.A - colorSpeed), 0f, 255f);
-                        this.color.B = (byte)MathHelper.Clamp((float)(this.color.A - colorSpeed), 0f, 255f);
-                        this.color.R = (byte)MathHelper.Clamp((float)(this.color.A - colorSpeed), 0f, 255f);
-                        this.color.G = (byte)MathHelper.Clamp((float)(this.color.A - colorSpeed), 0f, 255f);
+                        this.color.A = (byte)MathHelper.Clamp(this.color.A - colorSpeed, 0f, 255f);
+                        this.color.B = (byte)MathHelper.Clamp(this.color.A - colorSpeed, 0f, 255f);
+                        this.color.R = (byte)MathHelper.Clamp(this.color.A - colorSpeed, 0f, 255f);
+                        this.color.G = (byte)MathHelper.Clamp(this.color.A - colorSpeed, 0f, 255f);
                         this.scale += 0.1f;
                     }
                     else if (this.color.A == 0) { this.complete = true; }

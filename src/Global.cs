@@ -117,7 +117,7 @@ namespace Picbox
                     try
                     {
                         XmlSerializer serializer = new XmlSerializer(type);
-                        toReturn = (object)serializer.Deserialize(stream);
+                        toReturn = serializer.Deserialize(stream);
                     }
                     catch (Exception)
                     {
@@ -159,7 +159,7 @@ namespace Picbox
                     try
                     {
                         XmlSerializer serializer = new XmlSerializer(type);
-                        toReturn = (object)serializer.Deserialize(stream);
+                        toReturn = serializer.Deserialize(stream);
                     }
                     catch (Exception)
                     {

@@ -94,8 +94,7 @@ namespace Picbox
         }
         public override void Draw(SpriteBatch spriteBatch)
         {
-            Color backGroundColor = Color.LightCyan;
-            graphicsDevice.Clear(backGroundColor);
+            graphicsDevice.Clear(Color.LightCyan);
             spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend);
             backGround.Draw(spriteBatch);
             //Draw the Logo
