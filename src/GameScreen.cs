@@ -2288,7 +2288,7 @@ namespace Picbox
                 Vector2 tempSize = Global.largeFont.MeasureString(title);
                 int padding = 50;
                 float textScale = 1f;
-                while (tempSize.X * textScale > this.toDraw.Width - 50)
+                while (tempSize.X * textScale > this.toDraw.Width - padding)
                     textScale -= 0.1f;
                 GraphicsDevice.SetRenderTarget(this.toDraw);
                 GraphicsDevice.Clear(Color.Transparent);
@@ -2443,9 +2443,9 @@ namespace Picbox
 
             }
 
-            public void addResultsScreen(string title, Texture2D image, TimeSpan targetTime, TimeSpan actualTime, int flawless)
+            public void addResultsScreen(string title, Texture2D image, TimeSpan targetTime, TimeSpan actualTime, int mistakes)
             {
-                this.messagesToDisplay.Add(new MessageToDisplay(new Vector2(Picbox.BackBufferWidth / 2, Picbox.BackBufferHeight / 2), title, image, this.star, targetTime, actualTime, flawless, Global.GraphicsDevice, this.resultsPannel, this.thud, true));
+                this.messagesToDisplay.Add(new MessageToDisplay(new Vector2(Picbox.BackBufferWidth / 2, Picbox.BackBufferHeight / 2), title, image, this.star, targetTime, actualTime, mistakes, Global.GraphicsDevice, this.resultsPannel, this.thud, true));
             }
 
             public void Draw(SpriteBatch spriteBatch)
